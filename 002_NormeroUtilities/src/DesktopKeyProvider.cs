@@ -1,0 +1,90 @@
+using System;
+using System.Text;
+using Microsoft.Win32;
+using Normero.ConnectionHandling;
+using System.Security.Cryptography;
+
+namespace Normero.Utilities
+{
+    /// <summary>
+    /// DesktopKeyProvider. Provides a implementation of IKeyProvider for Desktops.
+    /// </summary>
+    public class DesktopKeyProvider: IKeyProvider
+    {
+        /// <summary>
+        /// Creates a key.
+        /// </summary>
+        /// <returns></returns>
+        public byte[] Create()
+        {
+            byte[] key = ConnectWrapper.CreateKey();
+            return key;
+        }
+
+        /// <summary>
+        /// Retrieves a Key from persisted storage.
+        /// </summary>
+        /// <returns></returns>
+        public byte[] Retrieve()
+        {
+            byte[] key = this.ReadFromRegistry();
+            return key;
+        }
+
+        /// <summary>
+        /// Saves Key to persisted storage.
+        /// </summary>
+        /// <param name="keyBytes">byte array with key to save.</param>
+        public void Save(byte[] keyBytes)
+        {
+            this.SaveToRegistry(keyBytes);
+        }
+
+        /// <summary>
+        /// Read the Key from the registry.
+        /// </summary>
+        /// <returns></returns>
+        private byte[] ReadFromRegistry()
+        {
+            // Uses the current user registry.
+            RegistryKey rKey = Registry.CurrentUser.OpenSubKey(
+                RegistryConstants.Normero.keyHotspot, false);
+
+            // Decrypt and chnage from base 64 string to byte array.
+            byte[] encryptedKeyBytes = (byte[])rKey.GetValue(RegistryConstants.Normero.valueKey);
+            // Protection is bound to the current Windows user, so a value written by another user
+            // or copied from another profile cannot be unprotected here.
+            byte[] unprotectedKeyBytes = ProtectedData.Unprotect(encryptedKeyBytes, null, DataProtectionScope.CurrentUser);
+            ASCIIEncoding encring = new ASCIIEncoding();
+            String encodedString = encring.GetString(unprotectedKeyBytes);
+            // The stored form is Base64 text in ASCII inside the protected blob; this step
+            // reverses the encoding done in SaveToRegistry.
+            byte[] keyBytes = Convert.FromBase64String(encodedString);
+            return (keyBytes);
+        }
+
+        /// <summary>
+        /// Save the key to the Windows Registry
+        /// </summary>
+        /// <param name="Key"></param>
+        private void SaveToRegistry(byte[] Key)
+        {
+            // This uses the HKEY_CURRENT_USER so that per-user transparent 
+            // registration may be supported.
+
+            RegistryKey rKey = Registry.CurrentUser.CreateSubKey(
+                RegistryConstants.Normero.keyHotspot);
+
+            // Figure user current user scope and write the encrypted key to the registry.
+            string encodedValue = Convert.ToBase64String(Key);
+            ASCIIEncoding encring = new ASCIIEncoding();
+            // Base64 output holds only ASCII characters, so the ASCII round trip through
+            // ReadFromRegistry loses nothing.
+            byte[] encodedKey= encring.GetBytes(encodedValue);
+            byte[] protectedKey = ProtectedData.Protect(encodedKey, null, DataProtectionScope.CurrentUser);
+
+            // Written as a binary value because ReadFromRegistry casts it straight to byte[].
+            rKey.SetValue(RegistryConstants.Normero.valueKey, protectedKey, RegistryValueKind.Binary);
+        }
+    }
+}
