@@ -1,6 +1,7 @@
 using System;
 
 using Normero.VendorCustomization;
+using Normero.VendorCustomization.Interfaces;
 
 namespace Normero.Utilities
 {
@@ -74,7 +75,7 @@ namespace Normero.Utilities
                                 // Windows XP platform found. set it and return.
                                 case 1:
                                     platformName = windowsXPPlatformName;
-                                    platform = OsType.WindowsXP;
+                                    platform = OsType.WinXP;
                                 // Returning here and at Windows 7 skips the outer break; Vista
                                 // uses break instead and ends the same way.
                                 return;
@@ -91,13 +92,13 @@ namespace Normero.Utilities
                             { 
                                 case 0:
                                      platformName = windowsVistaPlatformName;
-                                     platform = OsType.WindowsVista;
+                                     platform = OsType.WinVista;
                                 break;
 
                                 // To be added as needed to distinguish between W7, Server 2008, 2008 R2, etc.
                                 case 1:
                                      platformName = windows7PlatformName;
-                                     platform = OsType.Windows7;
+                                     platform = OsType.Win7;
                                 return;
                              }
                         break;

@@ -19,7 +19,7 @@ namespace Normero.Utilities
         /// If getting the Machine GUID fails, we create an empty GUID which is ok.
         /// </remarks>
         /// <returns>UUID.</returns>
-        public Guid Create(Normero.VendorCustomization.IVendorLicense vendorLicense)
+        public Guid Create(Normero.VendorCustomization.Interfaces.IVendorLicense vendorLicense)
         {
             // The identifier mixes the current user's SID with the machine GUID, so each user on
             // the same machine gets a different UUID.

@@ -1,0 +1,13 @@
+namespace Normero.VendorCustomization.Interfaces
+{
+    public interface IVendorBranding
+    {
+        string VendorName { get; }
+        string VendorUrl { get; }
+        string VendorApplicationName { get; }
+        string StagingUrl { get; }
+        string LoginText { get; }
+        string LogoutText { get; }
+        string AccountBrandText { get; }
+    }
+}

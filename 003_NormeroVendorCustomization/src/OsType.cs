@@ -1,0 +1,12 @@
+namespace Normero.VendorCustomization
+{
+    public enum OsType
+    {
+        Unknown,
+        WinXP,
+        WinVista,
+        Win7,
+        WinMobileSmartphone,
+        WinMobilePocketPC
+    }
+}

@@ -1,0 +1,7 @@
+namespace Normero.VendorCustomization
+{
+    public enum RegistrationType
+    {
+        UserAccount
+    }
+}
