@@ -378,6 +378,7 @@ ORDER BY priority DESC LIMIT 1;";
             {
                 try
                 {
+                    System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(DB.FullPathFileName));
                     _Connection = new SQLiteConnection(ConnectionString + DB.FullPathFileName);
 					String dbPassword="DB_PASSWORD_PLACEHOLDER";
 					_Connection.SetPassword(dbPassword);
@@ -415,6 +416,7 @@ ORDER BY priority DESC LIMIT 1;";
                     throw e;
                 }
             }
+            Init();
         }
 
         public static void Init()
