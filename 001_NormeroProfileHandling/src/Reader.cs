@@ -179,7 +179,7 @@ namespace Normero.ProfileHandling
             }
         }
 
-        private void ProfileUpdateLoop(ref Profile profile, bool personal, bool dsnet, bool useTransaction, ref bool nothingUpdated)
+        private void ProfileUpdateLoop(ref Profile profile, bool personal, bool dsnet, bool useTransaction, ref bool updated)
         {
             float total = 0;
             while (true)
@@ -242,7 +242,7 @@ namespace Normero.ProfileHandling
                     if ((profile.total == 0) || (profile.total == profile.count))
                     {
                         percent = 100;
-                        nothingUpdated=true;
+                        updated = updated || profile.total > 0;
                         break;
                     }
                     if (total == 0)
@@ -287,7 +287,7 @@ namespace Normero.ProfileHandling
 
         private Stream APIProfile(Profile profile, uint max, bool personal, bool dsnet)
         {
-            string baseURL="https://profile-api.example/profile?";
+            string baseURL=System.Configuration.ConfigurationManager.AppSettings["ProfileUrl"] ?? "https://profile-api.example/profile?";
             if (profile.next.Length > 0)
             {
                 baseURL+= "&next=" + profile.next;
@@ -318,9 +318,15 @@ namespace Normero.ProfileHandling
             Logger.Do(5, "URL: " + request.RequestUri.ToString());
             Logger.Do(5, "Headers: " + String.Join(", ", request.Headers.AllKeys));
             Logger.Do(5, "Waiting on server.");
-            HttpWebResponse response = (HttpWebResponse)request.GetResponse();
-            Logger.Do(5, "Server returned.");
-            return response.GetResponseStream();
+            // The response is read and closed here: an open one holds one of the host's two connections.
+            using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
+            {
+                Logger.Do(5, "Server returned.");
+                MemoryStream body = new MemoryStream();
+                response.GetResponseStream().CopyTo(body);
+                body.Position = 0;
+                return body;
+            }
         }
 
         private uint APIProfileCount(Profile profile, bool personal, bool dsnet)
@@ -343,6 +349,7 @@ namespace Normero.ProfileHandling
             this.signature = connection.ConnectWrapper.GetSignature();
             this.identity = _identity;
             this.version = _version;
+            connection.ConnectionStateEvent += HandleConnectionStateEvent;
             Logger.Do(6,"In ProfileThread.Constructor");
         }
 
