@@ -26,7 +26,7 @@ namespace Normero.Tests
             return profile;
         }
 
-        static SSID Ssid(string name, bool wild)
+        internal static SSID Ssid(string name, bool wild)
         {
             SSID ssid = new SSID(name);
             ssid.Wild = wild;

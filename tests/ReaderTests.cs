@@ -68,9 +68,7 @@ namespace Normero.Tests
             ProfileList query = new ProfileList();
             foreach (string name in names)
             {
-                SSID ssid = new SSID(name);
-                ssid.Wild = true;
-                query.Add(new Normero.SupplicantManagement.WirelessNetworkProfile { SSID = ssid });
+                query.Add(new Normero.SupplicantManagement.WirelessNetworkProfile { SSID = ProfileDatabaseTests.Ssid(name, true) });
             }
             return DB.FindProfiles(query).Select(p => p.SSID.ToEncodedString() + ":" + p.Priority).ToArray();
         }
