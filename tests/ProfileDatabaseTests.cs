@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Threading;
 using Normero.Networking;
 using Normero.ProfileHandling;
 using Normero.SupplicantManagement;
@@ -109,6 +110,18 @@ namespace Normero.Tests
 
             Assert.Equal(new[] { "air%" }, Names(DB.FindProfiles(Ssid("Airfield", true))));
             Assert.Empty(DB.FindProfiles(Ssid("Airfield", false)));
+
+            // A look-up while another thread holds the database waits for it.
+            object sync = typeof(DB).Assembly.GetType("Normero.ProfileHandling.InternalDB").GetProperty("Sync").GetValue(null);
+            using (ManualResetEvent held = new ManualResetEvent(false))
+            {
+                Thread holder = new Thread(() => { lock (sync) { held.Set(); Thread.Sleep(200); } });
+                holder.Start();
+                held.WaitOne();
+                Assert.Equal(new[] { "air%" }, Names(DB.FindProfiles(Ssid("Airfield", true))));
+                Assert.Equal(3, DB.FindProfiles(query).Count);
+                holder.Join();
+            }
         }
 
         [Fact]

@@ -26,7 +26,7 @@ namespace Normero.ProfileHandling
         {
             Normero.Networking.ProfileList exactList = new Normero.Networking.ProfileList(true);
 
-            if (System.Threading.Monitor.TryEnter(Normero.ProfileHandling.InternalDB.Sync))
+            if (System.Threading.Monitor.TryEnter(Normero.ProfileHandling.InternalDB.Sync, System.Threading.Timeout.Infinite))
             {
                 try
                 {
@@ -74,7 +74,7 @@ namespace Normero.ProfileHandling
         public static Normero.Networking.ProfileList FindProfiles(Normero.Networking.SSID ssid)
         {
             Normero.Networking.ProfileList plist = new Normero.Networking.ProfileList(true);
-            if (System.Threading.Monitor.TryEnter(Normero.ProfileHandling.InternalDB.Sync))
+            if (System.Threading.Monitor.TryEnter(Normero.ProfileHandling.InternalDB.Sync, System.Threading.Timeout.Infinite))
             {
                 try
                 {
