@@ -18,12 +18,8 @@ namespace Normero.Example
             DesktopLicenseProvider licenseProvider = new DesktopLicenseProvider(vendorLicense);
 
             DesktopKeyProvider keyProvider = new DesktopKeyProvider();
-            byte[] key;
-            try
-            {
-                key = keyProvider.Retrieve();
-            }
-            catch (Exception)
+            byte[] key = keyProvider.Retrieve();
+            if (key == null)
             {
                 key = keyProvider.Create();
                 keyProvider.Save(key);

@@ -23,6 +23,12 @@ namespace Normero.Tests
         public void KeyIsCreatedAndKeptProtected()
         {
             DesktopKeyProvider provider = new DesktopKeyProvider();
+            // Before the first Save there is no key, also where the registration state made the registry key.
+            Registry.CurrentUser.DeleteSubKeyTree(RegistryConstants.Normero.keyHotspot, false);
+            Assert.Null(provider.Retrieve());
+            new DesktopRegistrationStateProvider().Save(RegistrationState.Unregistered);
+            Assert.Null(provider.Retrieve());
+
             byte[] key = provider.Create();
             Assert.Equal(16, key.Length);
             Assert.NotEqual(key, provider.Create());

@@ -47,20 +47,25 @@ namespace Normero.Utilities
         private byte[] ReadFromRegistry()
         {
             // Uses the current user registry.
-            RegistryKey rKey = Registry.CurrentUser.OpenSubKey(
-                RegistryConstants.Normero.keyHotspot, false);
-
-            // Decrypt and chnage from base 64 string to byte array.
-            byte[] encryptedKeyBytes = (byte[])rKey.GetValue(RegistryConstants.Normero.valueKey);
-            // Protection is bound to the current Windows user, so a value written by another user
-            // or copied from another profile cannot be unprotected here.
-            byte[] unprotectedKeyBytes = ProtectedData.Unprotect(encryptedKeyBytes, null, DataProtectionScope.CurrentUser);
-            ASCIIEncoding encring = new ASCIIEncoding();
-            String encodedString = encring.GetString(unprotectedKeyBytes);
-            // The stored form is Base64 text in ASCII inside the protected blob; this step
-            // reverses the encoding done in SaveToRegistry.
-            byte[] keyBytes = Convert.FromBase64String(encodedString);
-            return (keyBytes);
+            using (RegistryKey rKey = Registry.CurrentUser.OpenSubKey(
+                RegistryConstants.Normero.keyHotspot, false))
+            {
+                // Decrypt and chnage from base 64 string to byte array; before the first Save there is no key: null.
+                byte[] encryptedKeyBytes = (rKey == null) ? null : (byte[])rKey.GetValue(RegistryConstants.Normero.valueKey);
+                if (encryptedKeyBytes == null)
+                {
+                    return null;
+                }
+                // Protection is bound to the current Windows user, so a value written by another user
+                // or copied from another profile cannot be unprotected here.
+                byte[] unprotectedKeyBytes = ProtectedData.Unprotect(encryptedKeyBytes, null, DataProtectionScope.CurrentUser);
+                ASCIIEncoding encring = new ASCIIEncoding();
+                String encodedString = encring.GetString(unprotectedKeyBytes);
+                // The stored form is Base64 text in ASCII inside the protected blob; this step
+                // reverses the encoding done in SaveToRegistry.
+                byte[] keyBytes = Convert.FromBase64String(encodedString);
+                return (keyBytes);
+            }
         }
 
         /// <summary>
@@ -72,19 +77,20 @@ namespace Normero.Utilities
             // This uses the HKEY_CURRENT_USER so that per-user transparent 
             // registration may be supported.
 
-            RegistryKey rKey = Registry.CurrentUser.CreateSubKey(
-                RegistryConstants.Normero.keyHotspot);
+            using (RegistryKey rKey = Registry.CurrentUser.CreateSubKey(
+                RegistryConstants.Normero.keyHotspot))
+            {
+                // Figure user current user scope and write the encrypted key to the registry.
+                string encodedValue = Convert.ToBase64String(Key);
+                ASCIIEncoding encring = new ASCIIEncoding();
+                // Base64 output holds only ASCII characters, so the ASCII round trip through
+                // ReadFromRegistry loses nothing.
+                byte[] encodedKey= encring.GetBytes(encodedValue);
+                byte[] protectedKey = ProtectedData.Protect(encodedKey, null, DataProtectionScope.CurrentUser);
 
-            // Figure user current user scope and write the encrypted key to the registry.
-            string encodedValue = Convert.ToBase64String(Key);
-            ASCIIEncoding encring = new ASCIIEncoding();
-            // Base64 output holds only ASCII characters, so the ASCII round trip through
-            // ReadFromRegistry loses nothing.
-            byte[] encodedKey= encring.GetBytes(encodedValue);
-            byte[] protectedKey = ProtectedData.Protect(encodedKey, null, DataProtectionScope.CurrentUser);
-
-            // Written as a binary value because ReadFromRegistry casts it straight to byte[].
-            rKey.SetValue(RegistryConstants.Normero.valueKey, protectedKey, RegistryValueKind.Binary);
+                // Written as a binary value because ReadFromRegistry casts it straight to byte[].
+                rKey.SetValue(RegistryConstants.Normero.valueKey, protectedKey, RegistryValueKind.Binary);
+            }
         }
     }
 }
