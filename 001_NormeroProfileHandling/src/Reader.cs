@@ -218,6 +218,7 @@ namespace Normero.ProfileHandling
                             {
                                 Logger.Do(0, "ProfileUpdateLoop: Exception in ProfileUpdateLoop with transaction : " + e.Message);
                                 transaction.Rollback();
+                                throw e;
                             }
                         }
                     }

@@ -36,26 +36,27 @@ namespace Normero.Utilities
         {
             // A missing key or value, or any read error, leaves the state as Unregistered.
             RegistrationState state = RegistrationState.Unregistered;
-            RegistryKey rKey = Registry.CurrentUser.OpenSubKey(
-                RegistryConstants.Normero.keyHotspot, false);
-
-            try
+            using (RegistryKey rKey = Registry.CurrentUser.OpenSubKey(
+                RegistryConstants.Normero.keyHotspot, false))
             {
-                // If the Hotspot key does not exist, rKey is null and the exception this throws is
-                // swallowed below, giving Unregistered.
-                object valueStr = rKey.GetValue(RegistryConstants.Normero.valueRegistration);
-                // A value of any other kind, such as a string, is treated as Procid_Initiated
-                // rather than parsed.
-                if (null != valueStr)
+                try
                 {
-                    // Handle registration states not stored as DWord.
-                    if (rKey.GetValueKind(RegistryConstants.Normero.valueRegistration) == RegistryValueKind.DWord)
-                        state = (RegistrationState)valueStr;
-                    else
-                        state = RegistrationState.Procid_Initiated;
+                    // If the Hotspot key does not exist, rKey is null and the exception this throws is
+                    // swallowed below, giving Unregistered.
+                    object valueStr = rKey.GetValue(RegistryConstants.Normero.valueRegistration);
+                    // A value of any other kind, such as a string, is treated as Procid_Initiated
+                    // rather than parsed.
+                    if (null != valueStr)
+                    {
+                        // Handle registration states not stored as DWord.
+                        if (rKey.GetValueKind(RegistryConstants.Normero.valueRegistration) == RegistryValueKind.DWord)
+                            state = (RegistrationState)valueStr;
+                        else
+                            state = RegistrationState.Procid_Initiated;
+                    }
                 }
+                catch (Exception) { }
             }
-            catch (Exception) { }
 
             return state;
         }
@@ -66,12 +67,14 @@ namespace Normero.Utilities
         /// <param name="registrationState"></param>
         private void SaveToRegistry(RegistrationState registrationState)
         {
-            RegistryKey rKey = Registry.CurrentUser.CreateSubKey(
-                RegistryConstants.Normero.keyHotspot);
-            // The state is always written as a DWord so that the next read takes the DWord branch
-            // and casts it back.
-            rKey.SetValue(RegistryConstants.Normero.valueRegistration, (UInt32)registrationState, 
-                RegistryValueKind.DWord);
+            using (RegistryKey rKey = Registry.CurrentUser.CreateSubKey(
+                RegistryConstants.Normero.keyHotspot))
+            {
+                // The state is always written as a DWord so that the next read takes the DWord branch
+                // and casts it back.
+                rKey.SetValue(RegistryConstants.Normero.valueRegistration, (UInt32)registrationState, 
+                    RegistryValueKind.DWord);
+            }
         }
     }
 }

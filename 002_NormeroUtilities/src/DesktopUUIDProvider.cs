@@ -50,6 +50,11 @@ namespace Normero.Utilities
                 // to Guid.Empty, so the UUID then rests on the SID and license alone.
                 machineId = Guid.Empty;
             } 
+            finally
+            {
+                if (myKey != null)
+                    myKey.Close();
+            }
 
             // Create byte array for SID.
             sidArray = new byte[currentUser.BinaryLength +
@@ -110,13 +115,14 @@ namespace Normero.Utilities
         /// <returns></returns>
         private Guid ReadFromRegistry()
         {
-            RegistryKey rKey = Registry.CurrentUser.OpenSubKey(
-                    RegistryConstants.Normero.keyCommon, false);
-
-            // Throws if the key or value is missing or the value is not a GUID string; callers
-            // must handle that case.
-            String myString = (string)rKey.GetValue(RegistryConstants.Normero.valueUUID);
-            return (new Guid(myString));
+            using (RegistryKey rKey = Registry.CurrentUser.OpenSubKey(
+                    RegistryConstants.Normero.keyCommon, false))
+            {
+                // Throws if the key or value is missing or the value is not a GUID string; callers
+                // must handle that case.
+                String myString = (string)rKey.GetValue(RegistryConstants.Normero.valueUUID);
+                return (new Guid(myString));
+            }
         }
 
         /// <summary>
@@ -125,12 +131,14 @@ namespace Normero.Utilities
         /// <param name="uuid"></param>
         private void SaveToRegistry(Guid uuid)
         {
-            RegistryKey rKey = Registry.CurrentUser.CreateSubKey(
-                RegistryConstants.Normero.keyCommon);
-            // Stored as the GUID string form so that ReadFromRegistry can parse it back with new
-            // Guid.
-            rKey.SetValue(RegistryConstants.Normero.valueUUID, uuid.ToString(), 
-                RegistryValueKind.String);
+            using (RegistryKey rKey = Registry.CurrentUser.CreateSubKey(
+                RegistryConstants.Normero.keyCommon))
+            {
+                // Stored as the GUID string form so that ReadFromRegistry can parse it back with new
+                // Guid.
+                rKey.SetValue(RegistryConstants.Normero.valueUUID, uuid.ToString(), 
+                    RegistryValueKind.String);
+            }
         }
     }
 }
