@@ -79,7 +79,7 @@ namespace Normero.Tests
             ResetDatabase(false);
 
             Assert.Equal(new[] { State.UpdatingProviders, State.UpdatingProviders, State.UpdatedProviders }, Update());
-            Assert.All(events.Take(2), e => Assert.StartsWith("Updating Networks (", e.Message));
+            Assert.Equal(new[] { "Updating Networks (33%)", "Updating Networks (67%)" }, events.Take(2).Select(e => e.Message));
             string[] all = { "CityCenter", "CafeNet", "Campus", "HomeOffice", "PartnerNet", "Airport-1" };
             string[] expected = { "cafenet:7", "citycenter:5", "airport%:2" };
             Assert.Equal(expected, Found(all));

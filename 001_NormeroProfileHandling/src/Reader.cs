@@ -253,7 +253,7 @@ namespace Normero.ProfileHandling
                     }
                     else
                     {
-                        percent = 100 * ((float)1.0 - (profile.total / total));
+                        percent = 100 * ((float)1.0 - ((profile.total - profile.count) / total));
                     }
                     String update;
                     if (personal)
