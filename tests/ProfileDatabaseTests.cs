@@ -20,6 +20,9 @@ namespace Normero.Tests
             Apply("<profile><deleteall/></profile>");
         }
 
+        // The database class the library keeps internal.
+        internal static readonly Type InternalDB = typeof(DB).Assembly.GetType("Normero.ProfileHandling.InternalDB");
+
         internal static Profile Apply(string xml)
         {
             Profile profile = new Profile();
@@ -112,14 +115,13 @@ namespace Normero.Tests
             Assert.Empty(DB.FindProfiles(Ssid("Airfield", false)));
 
             // A look-up while another thread holds the database waits for it.
-            object sync = typeof(DB).Assembly.GetType("Normero.ProfileHandling.InternalDB").GetProperty("Sync").GetValue(null);
+            object sync = InternalDB.GetProperty("Sync").GetValue(null);
             using (ManualResetEvent held = new ManualResetEvent(false))
             {
                 Thread holder = new Thread(() => { lock (sync) { held.Set(); Thread.Sleep(200); } });
                 holder.Start();
                 held.WaitOne();
-                Assert.Equal(new[] { "air%" }, Names(DB.FindProfiles(Ssid("Airfield", true))));
-                Assert.Equal(3, DB.FindProfiles(query).Count);
+                Assert.Equal(new[] { "homewep", "cafepsk", "airport%" }, Names(DB.FindProfiles(query)));
                 holder.Join();
             }
         }

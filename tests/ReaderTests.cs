@@ -31,8 +31,7 @@ namespace Normero.Tests
         static void ResetDatabase(bool installer)
         {
             ProfileDatabaseTests.Apply("<profile><deleteall/></profile>");
-            SQLiteConnection db = (SQLiteConnection)typeof(DB).Assembly.GetType("Normero.ProfileHandling.InternalDB")
-                .GetField("_Connection", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            SQLiteConnection db = (SQLiteConnection)ProfileDatabaseTests.InternalDB.GetField("_Connection", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
             using (SQLiteCommand command = new SQLiteCommand("DELETE FROM meta;", db))
             {
                 command.ExecuteNonQuery();
