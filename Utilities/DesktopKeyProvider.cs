@@ -59,8 +59,8 @@ namespace Normero.Utilities
                 // Protection is bound to the current Windows user, so a value written by another user
                 // or copied from another profile cannot be unprotected here.
                 byte[] unprotectedKeyBytes = ProtectedData.Unprotect(encryptedKeyBytes, null, DataProtectionScope.CurrentUser);
-                ASCIIEncoding encring = new ASCIIEncoding();
-                String encodedString = encring.GetString(unprotectedKeyBytes);
+                ASCIIEncoding encoding = new ASCIIEncoding();
+                String encodedString = encoding.GetString(unprotectedKeyBytes);
                 // The stored form is Base64 text in ASCII inside the protected blob; this step
                 // reverses the encoding done in SaveToRegistry.
                 byte[] keyBytes = Convert.FromBase64String(encodedString);
@@ -82,10 +82,10 @@ namespace Normero.Utilities
             {
                 // Figure user current user scope and write the encrypted key to the registry.
                 string encodedValue = Convert.ToBase64String(Key);
-                ASCIIEncoding encring = new ASCIIEncoding();
+                ASCIIEncoding encoding = new ASCIIEncoding();
                 // Base64 output holds only ASCII characters, so the ASCII round trip through
                 // ReadFromRegistry loses nothing.
-                byte[] encodedKey= encring.GetBytes(encodedValue);
+                byte[] encodedKey= encoding.GetBytes(encodedValue);
                 byte[] protectedKey = ProtectedData.Protect(encodedKey, null, DataProtectionScope.CurrentUser);
 
                 // Written as a binary value because ReadFromRegistry casts it straight to byte[].
