@@ -47,7 +47,7 @@ namespace Normero.ConnectionHandling
                 hash = sha1.Hash;
             }
             byte[] uuid = new byte[16];
-            Array.Copy(hash, uuid, 16);
+            Array.Copy(hash, uuid, uuid.Length);
             // Guid keeps its third field little-endian, so byte 7 holds the version nibble.
             uuid[7] = (byte)((uuid[7] & 0x0F) | 0x50);
             uuid[8] = (byte)((uuid[8] & 0x3F) | 0x80);

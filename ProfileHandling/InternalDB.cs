@@ -139,7 +139,7 @@ ORDER BY priority DESC LIMIT 1;";
 
         static void LogDataTable(DataTable dt)
         {
-            Logger.Do(5, String.Format("Executed:" + Command.CommandText));
+            Logger.Do(5, "Executed:" + Command.CommandText);
             foreach (SQLiteParameter p in Command.Parameters)
             {
                 Logger.Do(5, String.Format("Param: {0}({1}):{2}", p.ParameterName, p.DbType, LogValue(p.ParameterName, p.Value)));
@@ -266,17 +266,14 @@ ORDER BY priority DESC LIMIT 1;";
                 if (++count < total)
                     ssidList += ",";
             }
-            string query=String.Format(_FindNetworks, ssidList);
-            Command.CommandText = query;
+            Command.CommandText = String.Format(_FindNetworks, ssidList);
             return DataTableToProfileList(Select());
         }
 
         public static ProfileList FindNetworks(string _ssid)
         {
-            string ssid = ":ssid";
-            string query=String.Format(_FindNetworks, ssid);
             CommandClear();
-            Command.CommandText = query;
+            Command.CommandText = String.Format(_FindNetworks, ":ssid");
             SQLiteParameter p0 = new SQLiteParameter(":ssid");
             p0.Value = _ssid.ToLower();
             Command.Parameters.Add(p0);

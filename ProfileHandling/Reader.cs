@@ -248,12 +248,12 @@ namespace Normero.ProfileHandling
                     }
                     if (total == 0)
                     {
-                        percent = 100 * (float)profile.count / (float)profile.total;
-                        total = (float)profile.total;
+                        percent = 100 * (float)profile.count / profile.total;
+                        total = profile.total;
                     }
                     else
                     {
-                        percent = 100 * ((float)1.0 - ((profile.total - profile.count) / total));
+                        percent = 100 * (1 - ((profile.total - profile.count) / total));
                     }
                     String update;
                     if (personal)

@@ -17,8 +17,7 @@ namespace Normero.Utilities
         /// <returns></returns>
         public byte[] Create()
         {
-            byte[] key = ConnectWrapper.CreateKey();
-            return key;
+            return ConnectWrapper.CreateKey();
         }
 
         /// <summary>
@@ -27,8 +26,7 @@ namespace Normero.Utilities
         /// <returns></returns>
         public byte[] Retrieve()
         {
-            byte[] key = this.ReadFromRegistry();
-            return key;
+            return this.ReadFromRegistry();
         }
 
         /// <summary>
@@ -63,8 +61,7 @@ namespace Normero.Utilities
                 String encodedString = encoding.GetString(unprotectedKeyBytes);
                 // The stored form is Base64 text in ASCII inside the protected blob; this step
                 // reverses the encoding done in SaveToRegistry.
-                byte[] keyBytes = Convert.FromBase64String(encodedString);
-                return (keyBytes);
+                return Convert.FromBase64String(encodedString);
             }
         }
 

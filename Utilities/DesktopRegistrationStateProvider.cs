@@ -15,8 +15,7 @@ namespace Normero.Utilities
         /// <returns></returns>
         public RegistrationState Retrieve()
         {
-            RegistrationState state = this.ReadFromRegistry();
-            return state;
+            return this.ReadFromRegistry();
         }
 
         /// <summary>

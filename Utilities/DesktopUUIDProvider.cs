@@ -96,8 +96,7 @@ namespace Normero.Utilities
         /// <returns>UUID</returns>
         public Guid Retrieve()
         {
-            Guid result = this.ReadFromRegistry();
-            return result;
+            return this.ReadFromRegistry();
         }
 
         /// <summary>
@@ -120,8 +119,7 @@ namespace Normero.Utilities
             {
                 // Throws if the key or value is missing or the value is not a GUID string; callers
                 // must handle that case.
-                String myString = (string)rKey.GetValue(RegistryConstants.Normero.valueUUID);
-                return (new Guid(myString));
+                return new Guid((string)rKey.GetValue(RegistryConstants.Normero.valueUUID));
             }
         }
 
